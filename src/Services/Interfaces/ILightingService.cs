@@ -1,0 +1,9 @@
+using GALMEZA.Hardware.Models;
+
+namespace GALMEZA.Hardware.Services.Interfaces
+{
+    public interface ILightingService
+    {
+        void SetLightingTheme(int deviceIdx, ChromaPresetType themeType, int? nest = null);
+    }
+}

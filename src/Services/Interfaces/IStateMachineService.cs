@@ -1,0 +1,9 @@
+using GALMEZA.Hardware.Interfaces;
+
+namespace GALMEZA.Hardware.Services.Interfaces
+{
+    public interface IStateMachineService
+    {
+        IStateMachineDevice GetStateMachineDevice();
+    }
+}
