@@ -4,7 +4,6 @@ using GALMEZA.Mathematics;
 using GALMEZA.CommonModels;
 using GALMEZA.CommonModels.Connection;
 using GALMEZA.CommonModels.Interfaces;
-using GALMEZA.CommonModels.Extensions;
 
 
 namespace GALMEZA.Hardware.Descriptors

@@ -3,7 +3,6 @@ using GALMEZA.CommonModels.Connection;
 using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.Hardware.Devices;
 using GALMEZA.Hardware.Models;
-using GALMEZA.MVVM.Bridging.Command.Args;
 using Newtonsoft.Json.Linq;
 using System;
 

@@ -23,7 +23,7 @@ public class AquariusService : DeviceService<Aquarius, AquariusDescriptor>
 
     private const int ACK_TIMEOUT = 300;
 
-    public override HardwareDeviceType DeviceType => HardwareDeviceType.AquariusDevice;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Aquarius;
 
     protected override Aquarius? OpenDevice(AquariusDescriptor devDesc)
     {

@@ -22,7 +22,7 @@ public class AurigaService : DeviceService<AurigaRev3, AurigaDescriptor>
     }
     public override event EventHandler? OnDeviceOpenError;
 
-    public override HardwareDeviceType DeviceType => HardwareDeviceType.AurigaDevice;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Auriga;
 
     protected override AurigaRev3? OpenDevice(AurigaDescriptor devDesc)
     {

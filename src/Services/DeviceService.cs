@@ -248,7 +248,7 @@ public abstract class DeviceService<TDevice, TDescriptor> : DeviceServiceBase, I
         ((IDeviceService)this).SetDeviceDescriptors(devicesDescriptors.Cast<IEditableHardwareDescriptor>());
     }
 
-    public override Type GetDeviceType() => typeof(TDescriptor);
+    public override Type GetDeviceType() => typeof(TDevice);
 
     public override Type GetDescriptorType() => typeof(TDescriptor);
 }

@@ -11,7 +11,7 @@ namespace GALMEZA.Hardware.Services;
 public class GenericUartService
     : DeviceService<GenericUartDevice, GenericUartDescriptor>
 {
-    public override HardwareDeviceType DeviceType => HardwareDeviceType.GenericSerial;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.GenericUart;
 
     public override event EventHandler? OnDeviceConnected;
     public override event EventHandler? OnDeviceDisconnected { add { } remove { } }

@@ -4,7 +4,6 @@ using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.Hardware.Descriptors;
 using GALMEZA.Hardware.Devices;
 using GALMEZA.Hardware.Devices.Jupiter;
-using GALMEZA.Hardware.Devices.Veneno_Eth;
 using GALMEZA.Hardware.Interfaces;
 using GALMEZA.Hardware.Models;
 using GALMEZA.Hardware.Services.HardwareDescriptors;
@@ -26,7 +25,7 @@ public class JupiterService
     public override event EventHandler? OnDeviceConnected;
     public override event EventHandler? OnDeviceDisconnected;
 
-    public override HardwareDeviceType DeviceType => HardwareDeviceType.JupiterPLC;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Jupiter;
 
     private readonly Lock _lightingNestLock = new();
 

@@ -10,7 +10,6 @@ using GALMEZA.Hardware.Interfaces;
 using GALMEZA.Hardware.Models;
 using GALMEZA.Hardware.Models.V32;
 using GALMEZA.Hardware.Services.Interfaces;
-using GALMEZA.MVVM.Bridging.Command.Args;
 using Serilog;
 using System;
 using System.Linq;

@@ -1,16 +1,12 @@
 using GALMEZA.CommonModels;
 using GALMEZA.CommonModels.Connection;
 using GALMEZA.CommonModels.Enums;
-using GALMEZA.Extensions.Enum;
 using GALMEZA.Hardware.Devices;
 using GALMEZA.Hardware.Devices.VenenoPro;
 using GALMEZA.Hardware.Descriptors;
 using GALMEZA.Hardware.Interfaces;
 using GALMEZA.Hardware.Models;
-using GALMEZA.Hardware.NewFiles.DeviceGroup;
 using GALMEZA.Hardware.Services.Interfaces;
-using GALMEZA.MVVM.BaseClasses;
-using GALMEZA.MVVM.Interfaces;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System;

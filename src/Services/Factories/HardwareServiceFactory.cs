@@ -49,7 +49,7 @@ public static class HardwareServiceFactory
         Register<AquariusService>(HardwareDeviceType.Aquarius);
         Register<LeviathanService>(HardwareDeviceType.Leviathan);
         Register<ScannerService>(HardwareDeviceType.Scanner);
-        Register<GenericUartService>(HardwareDeviceType.LightningCtrl);
+        Register<GenericUartService>(HardwareDeviceType.GenericUart);
         Register<VenenoProService>(HardwareDeviceType.VenenoPro);
         Register<JupiterService>(HardwareDeviceType.Jupiter);
         Register<RigelService>(HardwareDeviceType.Rigel);
@@ -60,6 +60,9 @@ public static class HardwareServiceFactory
         Register<HeliosService>(HardwareDeviceType.Helios);
         Register<AurigaService>(HardwareDeviceType.Auriga);
         Register<MantisService>(HardwareDeviceType.Mantis);
+        Register<XocService>(HardwareDeviceType.XOC);
+        Register<VisionLampService>(HardwareDeviceType.VisionLamp);
+        Register<StateMachineControllerService>(HardwareDeviceType.StateMachineController);
     }
 
     /// <summary>
