@@ -160,7 +160,7 @@ public class JupiterService
             return;
         }
 
-        if (!DevCollection[0].IsConnected)
+        if (!DevCollection[deviceIdx].IsConnected)
             return;
 
         var dev = DevCollection[deviceIdx];

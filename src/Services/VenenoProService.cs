@@ -274,7 +274,7 @@ namespace GALMEZA.Hardware.Services
                 return;
             }
 
-            if (!DevCollection[0].IsConnected)
+            if (!DevCollection[deviceIdx].IsConnected)
                 return;
 
             var dev = DevCollection[deviceIdx];

@@ -1,44 +1,16 @@
 // Stand-in for the Auriga rev. 3 relay board (USB, by address): keeps the device's state in memory; no USB.
-using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.Hardware.Enums;
 
 namespace GALMEZA.Hardware.Devices;
 
-public class AurigaRev3 : IDevice
+public class AurigaRev3 : UsbBoardBase
 {
-    public string Name { get; set; } = string.Empty;
-    public List<int> NestIndexes { get; set; } = [];
-    public bool IsConnected { get; private set; }
-    public HardwareDeviceType DeviceType => HardwareDeviceType.Auriga;
-
-    public uint Address { get; set; }
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Auriga;
 
     /// <summary>True once OpenAllRelays was called.</summary>
     public bool AllRelaysOpen { get; private set; }
 
-    public event Action<int, UsbBoardType>? Inserted;
-    public event Action<int, UsbBoardType>? Removed;
-
-    public void Connect()
-    {
-        if (Address == 0)
-            throw new InvalidOperationException("Cannot open the Auriga: no USB address.");
-
-        IsConnected = true;
-    }
+    public AurigaRev3() => BoardType = UsbBoardType.Auriga;
 
     public void OpenAllRelays() => AllRelaysOpen = true;
-
-    public void Disconnect() => IsConnected = false;
-
-    /// <summary>
-    /// World: the board is plugged in (true) or pulled out (false) of the USB bus.
-    /// </summary>
-    public void SetInserted(bool inserted)
-    {
-        if (inserted)
-            Inserted?.Invoke((int)Address, UsbBoardType.Auriga);
-        else
-            Removed?.Invoke((int)Address, UsbBoardType.Auriga);
-    }
 }

@@ -1,39 +1,11 @@
 // Stand-in for the Mantis board (USB, by address): keeps the device's state in memory; no USB.
-using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.Hardware.Enums;
 
 namespace GALMEZA.Hardware.Devices;
 
-public class Mantis : IDevice
+public class Mantis : UsbBoardBase
 {
-    public string Name { get; set; } = string.Empty;
-    public List<int> NestIndexes { get; set; } = [];
-    public bool IsConnected { get; private set; }
-    public HardwareDeviceType DeviceType => HardwareDeviceType.Mantis;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Mantis;
 
-    public uint Address { get; set; }
-
-    public event Action<int, UsbBoardType>? Inserted;
-    public event Action<int, UsbBoardType>? Removed;
-
-    public void Connect()
-    {
-        if (Address == 0)
-            throw new InvalidOperationException("Cannot open the Mantis: no USB address.");
-
-        IsConnected = true;
-    }
-
-    public void Disconnect() => IsConnected = false;
-
-    /// <summary>
-    /// World: the board is plugged in (true) or pulled out (false) of the USB bus.
-    /// </summary>
-    public void SetInserted(bool inserted)
-    {
-        if (inserted)
-            Inserted?.Invoke((int)Address, UsbBoardType.Mantis);
-        else
-            Removed?.Invoke((int)Address, UsbBoardType.Mantis);
-    }
+    public Mantis() => BoardType = UsbBoardType.Mantis;
 }

@@ -1,44 +1,21 @@
 // Stand-in for a barcode scanner (RS232): keeps the device's state in memory; no serial port. ShowCode is the
 // world holding a barcode in front of it; a read returns that code, or an empty string by the timeout.
-using GALMEZA.CommonModels.Interfaces;
-
 namespace GALMEZA.Hardware.Devices;
 
-public class Scanner : IDevice
+public class Scanner : SerialDeviceBase
 {
     private readonly object _readLock = new();
     private TaskCompletionSource<string>? _pendingRead;
     private string? _shownCode;
 
-    public string Name { get; set; } = string.Empty;
-    public List<int> NestIndexes { get; set; } = [];
-    public bool IsConnected { get; private set; }
-    public HardwareDeviceType DeviceType => HardwareDeviceType.Scanner;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.Scanner;
 
     public ScannerLocation Location { get; set; }
-    public string ComPort { get; private set; } = string.Empty;
-    public int Baudrate { get; private set; }
-
-    public void SetPortProperties(string comPort, int baudrate)
-    {
-        ComPort = comPort;
-        Baudrate = baudrate;
-    }
-
-    public void Connect()
-    {
-        if (string.IsNullOrWhiteSpace(ComPort))
-        {
-            throw new InvalidOperationException("Scanner has no COM port to open.");
-        }
-
-        IsConnected = true;
-    }
 
     public void Disconnect()
     {
         TurnOff();
-        IsConnected = false;
+        Kill();
     }
 
     /// <summary>

@@ -1,42 +1,8 @@
-// Stand-in for the Veneno modules board (USB, by address): keeps the device's state in memory; no USB.
-using GALMEZA.CommonModels.Interfaces;
-using GALMEZA.Hardware.Enums;
-
+// Stand-in for the Veneno modules board (USB, by address; its board type is handed on from the descriptor):
+// keeps the device's state in memory; no USB.
 namespace GALMEZA.Hardware.Devices;
 
-public class VenenoModules : IDevice
+public class VenenoModules : UsbBoardBase
 {
-    public string Name { get; set; } = string.Empty;
-    public List<int> NestIndexes { get; set; } = [];
-    public bool IsConnected { get; private set; }
-    public HardwareDeviceType DeviceType => HardwareDeviceType.VenenoModules;
-
-    public uint Address { get; set; }
-
-    /// <summary>The kind of Veneno module, handed on from the descriptor.</summary>
-    public UsbBoardType BoardType { get; set; }
-
-    public event Action<int, UsbBoardType>? Inserted;
-    public event Action<int, UsbBoardType>? Removed;
-
-    public void Connect()
-    {
-        if (Address == 0)
-            throw new InvalidOperationException("Cannot open the Veneno modules: no USB address.");
-
-        IsConnected = true;
-    }
-
-    public void Disconnect() => IsConnected = false;
-
-    /// <summary>
-    /// World: the board is plugged in (true) or pulled out (false) of the USB bus.
-    /// </summary>
-    public void SetInserted(bool inserted)
-    {
-        if (inserted)
-            Inserted?.Invoke((int)Address, BoardType);
-        else
-            Removed?.Invoke((int)Address, BoardType);
-    }
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.VenenoModules;
 }
