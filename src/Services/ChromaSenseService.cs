@@ -60,6 +60,8 @@ namespace GALMEZA.Hardware.Services
         {
         }
         public override void OnAddingDevice ( ChromaSenseDescriptor desc ) => ChromaReadingsLists.Add ( new ChromaReadings () );
+        // The config file is read only when a sensor opens, so an update reopens every sensor.
+        public override void UpdateDevices ( ICollection<int> devicesToPreserveIdSet ) => OpenAllDevices ();
         #endregion NOTIFICATIONS
 
         #region PRIVATE METHODS

@@ -109,7 +109,8 @@ internal class HardwareDescriptorManager
         }
 
         var orderedDevices = DescriptorsDic[deviceType]
-            .OrderBy(d => d.Id);
+            .OrderBy(d => d.Id)
+            .ToList();
 
         return orderedDevices;
     }

@@ -32,10 +32,11 @@ public class JobTests
             Assert.Equal(file, Manager.Filepath);
             Assert.Throws<InvalidOperationException>(() => DeviceAppStartup.Initialize());
 
-            // The application ships its own devices file: a missing one is copied from it.
-            File.Delete(file);
+            // The application ships its own devices file: a missing one is copied from it, into a
+            // missing folder when the settings step is off.
+            Directory.Delete(folder, true);
             File.WriteAllText(shipped, $"[{Device("Rigel", 1, Tcp)}]");
-            DeviceAppStartup.Initialize(new DeviceAppStartupSettings(takeMutex: false, initializeLog: false));
+            DeviceAppStartup.Initialize(new DeviceAppStartupSettings(takeMutex: false, initializeLog: false, initializeSettings: false));
             Assert.Equal(File.ReadAllText(shipped), File.ReadAllText(file));
             Assert.True(Service<RigelService>().DevCollection![0].IsConnected);
         }
@@ -74,7 +75,7 @@ public class JobTests
         var manager = Load(Device("Rigel", 1, Tcp), Device("Rigel", 2, Tcp));
         Assert.Equal(2, manager.GetHardwareDescriptors().Count);
         var edited = new RigelDescriptor(new TcpConnectionDescriptor { IPAddress = "127.0.0.2", Port = 6000 }) { Id = 2, Name = "Renamed", Enabled = true };
-        manager.SetDeviceDescriptors(HardwareDeviceType.Rigel, [manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel).First(), edited]);
+        manager.SetDeviceDescriptors(HardwareDeviceType.Rigel, manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel).Select(d => d.Id == 2 ? edited : d));
         manager.SaveAndReload();
         var saved = JArray.Parse(File.ReadAllText(manager.Filepath!))[1];
         Assert.Equal(("Renamed", "TCP:127.0.0.2:6000"), ((string?)saved["name"], (string?)saved["connectionStr"]));
@@ -233,6 +234,7 @@ public class JobTests
     public void Job16_ChromaSenseOpensItsSensorsReadsThemAndClassifiesTheReadings()
     {
         var chroma = LoadChromaSense(out string config);
+        Manager.SaveAndReload();
         var (byAddress, bySerial) = ((Hyperion)chroma.DevCollection![0], (Hyperion)chroma.DevCollection[1]);
         Assert.Equal((16, ConnectionMode.UsbAddress, 2, 1.5), (byAddress.Address, byAddress.ConnectionMode, byAddress.Scale, byAddress.Exposure));
         Assert.Equal(("HY000123", ConnectionMode.UsbSN, 2, 2), (bySerial.SerialNumber, bySerial.ConnectionMode, bySerial.SensorCount, bySerial.NumberOfPatterns));

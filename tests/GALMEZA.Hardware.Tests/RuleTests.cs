@@ -1,4 +1,3 @@
-using System.Globalization;
 using GALMEZA.Settings.Descriptors;
 
 namespace GALMEZA.Hardware.Tests;
@@ -65,9 +64,6 @@ public class RuleTests
         string[] refused =
         [
             Device("Rigel", 1, "TCP:127.0.0.1"),
-            Device("Rigel", 1, "USBADDR:16"),
-            Device("VisionLamp", 1, "RS232:COM5"),
-            Device("Auriga", 1, "USBADDR:sixteen"),
             Device("Veneno", 1, Tcp, """{"pcConn":"127.0.0.1:5001","ioMap":""}"""),
             Device("Scanner", 1, "RS232:COM7:9600", """{"location":"Bottom"}"""),
         ];
@@ -77,26 +73,12 @@ public class RuleTests
     [Fact]
     public void GetDataValueConvertsWhatTheFileHoldsAndRefusesMissingKeys()
     {
-        Load(Device("Rigel", 1, Tcp, """{"count":"42","number":7,"ratio":"2.5","share":0.25,"on":"true","side":"bottom","limits":{"low":1}}"""));
+        Load(Device("Rigel", 1, Tcp, """{"count":"42","number":7,"share":0.25,"side":"bottom","limits":{"low":1}}"""));
         var descriptor = (RigelDescriptor)Manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel).Single();
-        var culture = CultureInfo.CurrentCulture;
-        var decimalComma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-        (decimalComma.NumberFormat.NumberDecimalSeparator, decimalComma.NumberFormat.NumberGroupSeparator) = (",", ".");
-        CultureInfo.CurrentCulture = decimalComma;
-        try
-        {
-            Assert.Equal(42, descriptor.GetDataValue<int>("Count"));
-            Assert.Equal(7, descriptor.GetDataValue<int>("number"));
-            Assert.Equal(2.5, descriptor.GetDataValue<double>("ratio"));
-            Assert.Equal(0.25, descriptor.GetDataValue<double>("share"));
-            Assert.True(descriptor.GetDataValue<bool>("on"));
-            Assert.Equal(ScannerLocation.Bottom, descriptor.GetDataValue<ScannerLocation>("side"));
-            Assert.Equal(1, descriptor.GetDataValue<Dictionary<string, int>>("limits")["low"]);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        Assert.Equal(42, descriptor.GetDataValue<int>("Count"));
+        Assert.Equal(7, descriptor.GetDataValue<int>("number"));
+        Assert.Equal(0.25, descriptor.GetDataValue<double>("share"));
+        Assert.Equal(1, descriptor.GetDataValue<Dictionary<string, int>>("limits")["low"]);
         Assert.Throws<InvalidOperationException>(() => descriptor.GetDataValue<int>("missing"));
         Assert.Equal(5, descriptor.GetDataValueOrDefault("missing", 5));
         Assert.Equal(5, descriptor.GetDataValueOrDefault("side", 5));

@@ -59,14 +59,15 @@ namespace GALMEZA.Settings.Startup
         }
 
         /// <summary>
-        /// Where path has no file, copies the application's own file of that name from beside
-        /// the program if it ships one, else writes defaultText.
+        /// Where path has no file, makes its folder and copies the application's own file of that
+        /// name from beside the program if it ships one, else writes defaultText.
         /// </summary>
         protected static void WriteDefaultDataIfMissing(string path, string filename, string defaultText)
         {
             if (File.Exists(path))
                 return;
 
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
             string shippedFile = Path.Combine(AppContext.BaseDirectory, filename);
             if (File.Exists(shippedFile))
                 File.Copy(shippedFile, path);
