@@ -318,7 +318,7 @@ namespace GALMEZA.Hardware.Services
             ValidateDeviceIndex ( devIdx );
             DevCollection [ devIdx ].Offset = offset;
             var result = new List<ChromaValues> ();
-            var hp = offset * 32;
+            var hp = offset;
             for ( uint i = 0; i < DevCollection [ devIdx ].SensorCount - offset; i++ )
             {
                 result.Add ( DevCollection [ devIdx ].ReadCalibration ( i + hp ) );

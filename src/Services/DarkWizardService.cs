@@ -51,7 +51,7 @@ namespace GALMEZA.Hardware.Services
 
                     dwDevice.Connect ();
                     OnDeviceConnected?.Invoke ( this, new DeviceOpenedEventArgs ( dwDevice ) );
-                    Log.Error ( "DarkWizard[{LastIndex}] (Addr:{Address}) connected.", LastIndex, devDesc.Connection.Address.ToString ( "X4" ) );
+                    Log.Information ( "DarkWizard[{LastIndex}] (Addr:{Address}) connected.", LastIndex, devDesc.Connection.Address.ToString ( "X4" ) );
                 }
                 return dwDevice;
             }

@@ -78,7 +78,7 @@ internal class HardwareDescriptorManager
 
         var allDescriptors = GetAllDescriptors();
 
-        var changes = GetDescriptorChanges(allDescriptors, _lastLoadedJDevices!, _globalSerializer);
+        var changes = GetDescriptorChanges(allDescriptors, _lastLoadedJDevices ?? new JArray(), _globalSerializer);
 
         return changes;
     }

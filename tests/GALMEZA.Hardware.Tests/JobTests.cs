@@ -116,14 +116,15 @@ public class JobTests
         var manager = NewManager();
         Assert.Throws<InvalidOperationException>(() => manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel));
         manager.DisableFileMode();
-        var rigel = new RigelDescriptor(new TcpConnectionDescriptor()) { Id = 1 };
+        var rigel = new RigelDescriptor(new TcpConnectionDescriptor { IPAddress = "127.0.0.1", Port = 5000 }) { Id = 1 };
         manager.SetDeviceDescriptors(HardwareDeviceType.Rigel, new[] { rigel });
         Assert.Same(rigel, manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel).Single());
         string path = TempFile("devices.json", "[]");
         Assert.Throws<InvalidOperationException>(() => manager.LoadServices(path));
+        Assert.Throws<InvalidOperationException>(() => manager.SaveAndReload());
         manager.EnableFileMode();
         manager.LoadServices(path);
-        Assert.Empty(manager.GetHardwareDescriptors());
+        Assert.Equal(1, manager.GetHardwareDescriptors().Single().Id);
     }
 
     [Fact]
@@ -270,6 +271,7 @@ public class JobTests
         Assert.Equal([first, second], chroma.ReadCalibrations(1, 0));
         chroma.WriteCalibration(1, 1, replaced);
         Assert.Same(replaced, chroma.ReadCalibration(1, 1));
+        Assert.Equal([replaced], chroma.ReadCalibrations(1, 1));
     }
 
     [Fact]

@@ -25,7 +25,6 @@ namespace GALMEZA.Hardware.Services.Services
             }
             finally
             {
-                device.Disconnect();
                 Log.Verbose("rigel disconnect done");
             }
         }
@@ -45,6 +44,7 @@ namespace GALMEZA.Hardware.Services.Services
             }
             catch (Exception ex)
             {
+                OnDeviceOpenError?.Invoke(this, new DeviceErrorEventArgs("Rigel device open error: " + ex.Message, ex));
                 Log.Error(ex, "Rigel device open error:");
             }
             return rigel;
