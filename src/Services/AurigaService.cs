@@ -26,12 +26,10 @@ public class AurigaService : DeviceService<AurigaRev3, AurigaDescriptor>
 
     protected override AurigaRev3? OpenDevice(AurigaDescriptor devDesc)
     {
-        var aq = new AurigaRev3
+        var device = new AurigaRev3
         {
             Name = devDesc.Name,
         };
-
-        var device = aq;
 
         try
         {

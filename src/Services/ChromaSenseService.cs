@@ -318,10 +318,9 @@ namespace GALMEZA.Hardware.Services
             ValidateDeviceIndex ( devIdx );
             DevCollection [ devIdx ].Offset = offset;
             var result = new List<ChromaValues> ();
-            var hp = offset;
             for ( uint i = 0; i < DevCollection [ devIdx ].SensorCount - offset; i++ )
             {
-                result.Add ( DevCollection [ devIdx ].ReadCalibration ( i + hp ) );
+                result.Add ( DevCollection [ devIdx ].ReadCalibration ( i + offset ) );
             }
             return result;
         }
@@ -368,9 +367,9 @@ namespace GALMEZA.Hardware.Services
             double sum = reading.Red + reading.Green + reading.Blue;
             double max = Math.Max ( Math.Max ( reading.Red, reading.Green ), reading.Blue );
 
-            double norm_red = ( double ) reading.Red / max;
-            double norm_green = ( double ) reading.Green / max;
-            double norm_blue = ( double ) reading.Blue / max;
+            double norm_red = reading.Red / max;
+            double norm_green = reading.Green / max;
+            double norm_blue = reading.Blue / max;
 
             double norm_max = Math.Max ( Math.Max ( norm_red, norm_green ), norm_blue );
             double norm_min = Math.Min ( Math.Min ( norm_red, norm_green ), norm_blue );

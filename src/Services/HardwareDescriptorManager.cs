@@ -50,9 +50,7 @@ internal class HardwareDescriptorManager
 
         _lastLoadedJDevices = allDevices;
 
-        var jdevices = allDevices;
-
-        var dHardwareDescriptors = jdevices.ToObject<IEnumerable<HardwareSerializableDescriptor>>(_globalSerializer);
+        var dHardwareDescriptors = allDevices.ToObject<IEnumerable<HardwareSerializableDescriptor>>(_globalSerializer);
 
         DescriptorsDic = GetDeviceDescriptorDic(dHardwareDescriptors);
 
@@ -138,8 +136,7 @@ internal class HardwareDescriptorManager
 
         foreach(var descriptor in descriptors)
         {
-            IEditableHardwareDescriptor editableDescriptor = descriptor;
-            DescriptorsDic[type].Add(editableDescriptor);
+            DescriptorsDic[type].Add(descriptor);
         }
     }
 
@@ -184,8 +181,7 @@ internal class HardwareDescriptorManager
         Dictionary<HardwareDeviceType, HashSet<int>> changes = [];
 
 
-        var jhardware = oldJsonData;
-        var oldHardwareKeyDic = GetHardwareKeyDicFromReadJTokens(jhardware);
+        var oldHardwareKeyDic = GetHardwareKeyDicFromReadJTokens(oldJsonData);
         var newHardwareKeyDic = GetHardwareKeyDicFromLoadedData(currentData, globalSerializer);
 
 

@@ -66,10 +66,10 @@ namespace GALMEZA.Hardware.Services
 
             try {
                 var connData = devDesc.Connection;
-                controller.SetClientProperties(connData.IPAddress, (int)connData.Port);
+                controller.SetClientProperties(connData.IPAddress, connData.Port);
 
                 var pcConn = devDesc.PCServerData;
-                controller.SetServerProperties((int)pcConn.Port, pcConn.IPAddress);
+                controller.SetServerProperties(pcConn.Port, pcConn.IPAddress);
 
                 controller.SetChromaConfig(devDesc.ChromaConfiguration);
                 controller.SetGammaCorrectionConfig(devDesc.EnableGammaCorrection);

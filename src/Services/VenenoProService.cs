@@ -90,10 +90,10 @@ namespace GALMEZA.Hardware.Services
             try
             {
                 var ethConn = devDesc.Connection;
-                dev.SetClientProperties(ethConn.IPAddress, (int)ethConn.Port);
+                dev.SetClientProperties(ethConn.IPAddress, ethConn.Port);
 
                 var ptRtdPort = devDesc.PCServerData;
-                dev.SetServerProperties((int)ptRtdPort.Port, ptRtdPort.IPAddress);
+                dev.SetServerProperties(ptRtdPort.Port, ptRtdPort.IPAddress);
 
                 dev.SetChromaConfig(devDesc.ChromaConfiguration);
                 dev.SetGammaCorrectionConfig(devDesc.EnableGammaCorrection);

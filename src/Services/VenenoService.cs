@@ -71,12 +71,11 @@ public class VenenoService : DeviceService<VenenoController, VenenoDescriptor>, 
     {
         // The controller is created before the try block, so a configured but unconnected instance
         // is still returned when setup or connecting throws.
-        VenenoController newDevice = new()
+        VenenoController v32 = new()
         {
             Name = devDesc.Name ?? string.Empty
 
         };
-        VenenoController v32 = newDevice;
         try
         {
             TcpConnectionDescriptor Conn = devDesc.Connection;

@@ -45,14 +45,14 @@ public class XocService : DeviceService<XocController, XocDescriptor>, IStateMac
                 Name = devDesc.Name ?? string.Empty
             };
             var cc = devDesc.Connection;
-            xoc.SetClientProperties(cc.IPAddress, (int)cc.Port);
+            xoc.SetClientProperties(cc.IPAddress, cc.Port);
             var sd = devDesc.PCServerData;
             // Server setup takes port before address, the reverse of SetClientProperties.
-            xoc.SetServerProperties((int)sd.Port, sd.IPAddress);
+            xoc.SetServerProperties(sd.Port, sd.IPAddress);
             // Handlers are attached before Connect so a connection raised during it reaches the
             // service.
-            xoc.OnXocConnectedEv += new OnXocConnectedEvent(OnXocConnected);
-            xoc.OnXocDisconnectedEv += new OnXocDisconnectedEvent(OnXocDisconnected);
+            xoc.OnXocConnectedEv += OnXocConnected;
+            xoc.OnXocDisconnectedEv += OnXocDisconnected;
             if (devDesc.Enabled)
             {
                 xoc.Connect(true);
