@@ -9,7 +9,7 @@ namespace GALMEZA.Hardware.Descriptors
 {
     public class SpectrumDescriptor : Rs232DeviceDescriptor
     {
-        private const bool _defaultValue = false;
+        private const bool _enableGammaCorrectionDefaultValue = false;
         private static readonly string _enableGammaCorrectionKey = "enableGammaCorrection";
         private static readonly string _chromaConfigKey = "config";
 
@@ -43,7 +43,7 @@ namespace GALMEZA.Hardware.Descriptors
             base.UpdateEditableData();
             ChromaConfiguration = GetDataValue<ChromaConfigDescriptor>(_chromaConfigKey);
             ChromaConfiguration?.UpdateEditableData();
-            EnableGammaCorrection = GetDataValueOrDefault(_enableGammaCorrectionKey, _defaultValue);
+            EnableGammaCorrection = GetDataValueOrDefault(_enableGammaCorrectionKey, _enableGammaCorrectionDefaultValue);
         }
 
         public override void UpdateSerializableData()

@@ -33,9 +33,9 @@ public class AurigaService : DeviceService<AurigaRev3, AurigaDescriptor>
 
         try
         {
-            var aqConnection = devDesc.Connection;
+            var connection = devDesc.Connection;
 
-            device.Address = aqConnection.Address;
+            device.Address = connection.Address;
 
             device.Removed += AurigaRemoved;
             device.Inserted += AurigaInserted;
@@ -46,7 +46,7 @@ public class AurigaService : DeviceService<AurigaRev3, AurigaDescriptor>
 
                 OnDeviceConnected?.Invoke(this, new DeviceOpenedEventArgs(device));
 
-                Log.Information("Auriga[{LastIndex}] (Addr:{Address}) connected.", this.LastIndex, aqConnection.Address.ToString("X4"));
+                Log.Information("Auriga[{LastIndex}] (Addr:{Address}) connected.", this.LastIndex, connection.Address.ToString("X4"));
             }
         }
         catch(Exception ex)

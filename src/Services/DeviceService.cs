@@ -137,10 +137,10 @@ public abstract class DeviceService<TDevice, TDescriptor> : DeviceServiceBase, I
         OpenAllDevicesBase(devicesToPreserveDic);
     }
 
-    private void OpenAllDevicesBase(Dictionary<int, TDevice>? devicesToPreserveIdSet = null)
+    private void OpenAllDevicesBase(Dictionary<int, TDevice>? devicesToPreserveDic = null)
     {
-        var devicesToPreserveSet = devicesToPreserveIdSet is not null
-            ? devicesToPreserveIdSet.Values.ToHashSet()
+        var devicesToPreserveSet = devicesToPreserveDic is not null
+            ? devicesToPreserveDic.Values.ToHashSet()
             : null;
 
         KillDevicesBase(devicesToPreserveSet);
@@ -152,7 +152,7 @@ public abstract class DeviceService<TDevice, TDescriptor> : DeviceServiceBase, I
         foreach(var descriptor in descriptors)
         {
             OnAddingDevice(descriptor);
-            TDevice? device = GetOrLoadDevice(descriptor, devicesToPreserveIdSet);
+            TDevice? device = GetOrLoadDevice(descriptor, devicesToPreserveDic);
             if(device is null)
             {
                 Log.Error("unable to load device with descriptor: {@Descriptor}", descriptor);

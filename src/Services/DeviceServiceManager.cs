@@ -337,12 +337,12 @@ namespace GALMEZA.Hardware.Services
                 else
                 {
                     // If the service exists, update it to the current descriptors setup
-                    if (!changes.UnmodifiedDescriptors.TryGetValue(service.DeviceType, out var unmodifiedIdQueue))
+                    if (!changes.UnmodifiedDescriptors.TryGetValue(service.DeviceType, out var unmodifiedIds))
                         throw new InvalidOperationException($"Could not find preservable devices ids for service '{service.DeviceType}'.");
 
                     // The service receives the ids of its descriptors that did not change, for use
                     // in its own device update.
-                    service.UpdateDevices(unmodifiedIdQueue);
+                    service.UpdateDevices(unmodifiedIds);
                 }
             }
 

@@ -50,9 +50,9 @@ internal class HardwareDescriptorManager
 
         _lastLoadedJDevices = allDevices;
 
-        var dHardwareDescriptors = allDevices.ToObject<IEnumerable<HardwareSerializableDescriptor>>(_globalSerializer);
+        var hardwareDescriptors = allDevices.ToObject<IEnumerable<HardwareSerializableDescriptor>>(_globalSerializer);
 
-        DescriptorsDic = GetDeviceDescriptorDic(dHardwareDescriptors);
+        DescriptorsDic = GetDeviceDescriptorDic(hardwareDescriptors);
 
         _fileInitialized = true;
     }

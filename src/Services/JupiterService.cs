@@ -164,15 +164,15 @@ public class JupiterService
             return;
 
         var dev = DevCollection[deviceIdx];
-        int laminate = nest.GetValueOrDefault();
+        int nestIndex = nest.GetValueOrDefault();
 
         using (_lightingNestLock.EnterScope())
         {
             try
             {
-                dev.DeleteLightingLayer(laminate);
+                dev.DeleteLightingLayer(nestIndex);
 
-                dev.ApplyLightingPreset(themeType, laminate, false);
+                dev.ApplyLightingPreset(themeType, nestIndex, false);
             }
             catch (Exception e)
             {

@@ -92,8 +92,8 @@ namespace GALMEZA.Hardware.Services
                 var ethConn = devDesc.Connection;
                 dev.SetClientProperties(ethConn.IPAddress, ethConn.Port);
 
-                var ptRtdPort = devDesc.PCServerData;
-                dev.SetServerProperties(ptRtdPort.Port, ptRtdPort.IPAddress);
+                var pcServerData = devDesc.PCServerData;
+                dev.SetServerProperties(pcServerData.Port, pcServerData.IPAddress);
 
                 dev.SetChromaConfig(devDesc.ChromaConfiguration);
                 dev.SetGammaCorrectionConfig(devDesc.EnableGammaCorrection);
@@ -106,7 +106,7 @@ namespace GALMEZA.Hardware.Services
                 {
                     dev.Connect(true);
                     dev.SetInputEvents(false);
-                    Log.Information("V32 Pro[{LastIndex}] (Dev:{IPAddress}:{Port}, PC:{IPAddress2}:{Port2}) connected.", LastIndex, ethConn.IPAddress, ethConn.Port, ptRtdPort.IPAddress, ptRtdPort.Port);
+                    Log.Information("V32 Pro[{LastIndex}] (Dev:{IPAddress}:{Port}, PC:{IPAddress2}:{Port2}) connected.", LastIndex, ethConn.IPAddress, ethConn.Port, pcServerData.IPAddress, pcServerData.Port);
                 }
             }
             catch (Exception ex)
@@ -278,15 +278,15 @@ namespace GALMEZA.Hardware.Services
                 return;
 
             var dev = DevCollection[deviceIdx];
-            var nestCount = nest ?? 0;
+            var nestIndex = nest ?? 0;
 
 
             lock (_lightingNestLock)
             {
                 try
                 {
-                    dev.DeleteLightingLayer(nestCount);
-                    dev.ApplyLightingPreset(themeType, nestCount);
+                    dev.DeleteLightingLayer(nestIndex);
+                    dev.ApplyLightingPreset(themeType, nestIndex);
 
                 }
                 catch (Exception ex)

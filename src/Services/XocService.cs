@@ -44,11 +44,11 @@ public class XocService : DeviceService<XocController, XocDescriptor>, IStateMac
             {
                 Name = devDesc.Name ?? string.Empty
             };
-            var cc = devDesc.Connection;
-            xoc.SetClientProperties(cc.IPAddress, cc.Port);
-            var sd = devDesc.PCServerData;
+            var conn = devDesc.Connection;
+            xoc.SetClientProperties(conn.IPAddress, conn.Port);
+            var serverData = devDesc.PCServerData;
             // Server setup takes port before address, the reverse of SetClientProperties.
-            xoc.SetServerProperties(sd.Port, sd.IPAddress);
+            xoc.SetServerProperties(serverData.Port, serverData.IPAddress);
             // Handlers are attached before Connect so a connection raised during it reaches the
             // service.
             xoc.OnXocConnectedEv += OnXocConnected;
@@ -61,7 +61,7 @@ public class XocService : DeviceService<XocController, XocDescriptor>, IStateMac
                 // event args.
                 OnDeviceConnected?.Invoke(this, new DeviceOpenedEventArgs(xoc));
                 Log.Information("Xoc[{LastIndex}] (Dev:{IPAddress}:{Port}, PC:{IPAddress2}:{Port2}) connected.", LastIndex,
-                    cc.IPAddress, cc.Port, sd.IPAddress, sd.Port);
+                    conn.IPAddress, conn.Port, serverData.IPAddress, serverData.Port);
             }
             return xoc;
         }
