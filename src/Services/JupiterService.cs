@@ -6,6 +6,7 @@ using GALMEZA.Hardware.Devices;
 using GALMEZA.Hardware.Devices.Jupiter;
 using GALMEZA.Hardware.Interfaces;
 using GALMEZA.Hardware.Models;
+using GALMEZA.Hardware.Models.V32;
 using GALMEZA.Hardware.Services.HardwareDescriptors;
 using GALMEZA.Hardware.Services.Interfaces;
 using GALMEZA.Mathematics;
@@ -72,7 +73,7 @@ public class JupiterService
     {
         try
         {
-            jupiter.SMSignalSend(83u, 0);
+            jupiter.SMSignalSend((uint)VenenoProSMSignal.SM_KILL_ALL, 0);
         }
         catch (Exception e)
         {

@@ -6,6 +6,7 @@ using GALMEZA.Hardware.Devices.VenenoPro;
 using GALMEZA.Hardware.Descriptors;
 using GALMEZA.Hardware.Interfaces;
 using GALMEZA.Hardware.Models;
+using GALMEZA.Hardware.Models.V32;
 using GALMEZA.Hardware.Services.Interfaces;
 using Newtonsoft.Json.Linq;
 using Serilog;
@@ -130,7 +131,7 @@ namespace GALMEZA.Hardware.Services
 
             try
             {
-                v32Pro.SMSignalSend(0x53, 0);
+                v32Pro.SMSignalSend((uint)VenenoProSMSignal.SM_KILL_ALL, 0);
             }
             catch (Exception ex)
             {
