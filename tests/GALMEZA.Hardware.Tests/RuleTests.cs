@@ -2,7 +2,7 @@ using GALMEZA.Settings.Descriptors;
 
 namespace GALMEZA.Hardware.Tests;
 
-/// <summary>The rules, branches and error paths the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths the host-application tests rest on.</summary>
 public class RuleTests
 {
     [Fact]

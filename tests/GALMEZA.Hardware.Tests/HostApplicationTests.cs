@@ -7,11 +7,11 @@ using Newtonsoft.Json.Linq;
 
 namespace GALMEZA.Hardware.Tests;
 
-/// <summary>One test per job of ../shared/JOBS.md, through the library as a host application joins it.</summary>
-public class JobTests
+/// <summary>One test per thing a host application does with the library, called the way the host calls it.</summary>
+public class HostApplicationTests
 {
     [Fact]
-    public void Job01_StartTakesTheMutexAndLoadsTheDevicesFileItWritesOrCopies()
+    public void StartTakesTheMutexAndLoadsTheDevicesFileItWritesOrCopies()
     {
         string home = Directory.CreateTempSubdirectory("galmeza-home-").FullName;
         string? oldHome = Environment.GetEnvironmentVariable("HOME"), oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
@@ -49,7 +49,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_LoadCreatesOneServicePerTypeOpensItsDevicesAndSkipsUnknownDevices()
+    public void LoadCreatesOneServicePerTypeOpensItsDevicesAndSkipsUnknownDevices()
     {
         var manager = Load(Device("Rigel", 1, Tcp), Device("UnknownDevice", 1, Tcp), Device("Rigel", 2, Tcp), Device("VisionLamp", 1, "RS232:COM5:19200"));
         Assert.True(manager.IsInitialized);
@@ -58,7 +58,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_ReloadDropsEditsAndReadsTheFileAgain()
+    public void ReloadDropsEditsAndReadsTheFileAgain()
     {
         var manager = Load(Device("Rigel", 1, Tcp));
         ((RigelDescriptor)manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel).Single()).Name = "Edited";
@@ -70,7 +70,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_SavedEditsAreWrittenToTheFileAndReachTheDevice()
+    public void SavedEditsAreWrittenToTheFileAndReachTheDevice()
     {
         var manager = Load(Device("Rigel", 1, Tcp), Device("Rigel", 2, Tcp));
         Assert.Equal(2, manager.GetHardwareDescriptors().Count);
@@ -84,7 +84,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_StopKillsEveryServiceAndStartGoesOnPastAFailingService()
+    public void StopKillsEveryServiceAndStartGoesOnPastAFailingService()
     {
         var manager = Load(Device("Rigel", 1, Tcp), Device("Veneno", 1, Tcp, PcConn));
         var devices = manager.GetDeviceEnumerator().ToList();
@@ -98,7 +98,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_ServicesAreFoundByTheirExactClassOrByAnInterface()
+    public void ServicesAreFoundByTheirExactClassOrByAnInterface()
     {
         var manager = Load(EveryType);
         Assert.IsType<VenenoService>(manager.GetService<VenenoService>());
@@ -111,7 +111,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_WithFileModeOffDescriptorsNeedNoFileAndLoadingIsRefused()
+    public void WithFileModeOffDescriptorsNeedNoFileAndLoadingIsRefused()
     {
         var manager = NewManager();
         Assert.Throws<InvalidOperationException>(() => manager.GetDeviceDescriptorsOrderedById(HardwareDeviceType.Rigel));
@@ -128,7 +128,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_EveryRegisteredTypeCreatesItsServiceAndItsDescriptor()
+    public void EveryRegisteredTypeCreatesItsServiceAndItsDescriptor()
     {
         foreach (var raw in JArray.Parse($"[{string.Join(",", EveryType)}]").ToObject<HardwareSerializableDescriptor[]>()!)
         {
@@ -141,7 +141,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_EveryDescriptorComesBackUnchangedFromLoadAndSave()
+    public void EveryDescriptorComesBackUnchangedFromLoadAndSave()
     {
         var manager = Load(EveryType);
         manager.SaveAndReload();
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_DevicesOpenInIdOrderWithNameAndNestsAndAreFoundByNestAndIndex()
+    public void DevicesOpenInIdOrderWithNameAndNestsAndAreFoundByNestAndIndex()
     {
         Load(Device("Rigel", 2, Tcp, nests: "[1]"), Device("Rigel", 1, Tcp, nests: "[0]", enabled: false));
         var rigel = Service<RigelService>();
@@ -171,7 +171,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job11_VenenoControllerIOSignalsEventsAndKill()
+    public async Task VenenoControllerIOSignalsEventsAndKill()
     {
         Load(EveryType);
         var veneno = Service<VenenoService>();
@@ -187,21 +187,21 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job12_VenenoProController()
+    public async Task VenenoProControllerConfigurationIOLightingAndKill()
     {
         Load(EveryType);
         await CheckController(Service<VenenoProService>(), 0);
     }
 
     [Fact]
-    public async Task Job13_JupiterController()
+    public async Task JupiterControllerConfigurationIOLightingAndKill()
     {
         Load(EveryType);
         await CheckController(Service<JupiterService>(), 0);
     }
 
     [Fact]
-    public async Task Job14_StateMachineControllerOpensTheModelItsDescriptorNames()
+    public async Task StateMachineControllerOpensTheModelItsDescriptorNames()
     {
         Load(EveryType);
         var service = Service<StateMachineControllerService>();
@@ -212,7 +212,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_XocReportsConnectAndDisconnectThroughTheServiceAndKillSends83()
+    public void XocReportsConnectAndDisconnectThroughTheServiceAndKillSends83()
     {
         Load(EveryType);
         var xoc = Service<XocService>();
@@ -232,7 +232,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_ChromaSenseOpensItsSensorsReadsThemAndClassifiesTheReadings()
+    public void ChromaSenseOpensItsSensorsReadsThemAndClassifiesTheReadings()
     {
         var chroma = LoadChromaSense(out string config);
         Manager.SaveAndReload();
@@ -263,7 +263,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job17_CalibrationsAreWrittenAndReadBack()
+    public void CalibrationsAreWrittenAndReadBack()
     {
         var chroma = LoadChromaSense(out _);
         ChromaValues first = new() { Index = 0, Red = 1 }, second = new() { Index = 1, Red = 2 }, replaced = new() { Index = 1, Red = 3 };
@@ -275,7 +275,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job18_AquariusOpensWithItsHarrierVersionAndCountsItsBoards()
+    public void AquariusOpensWithItsHarrierVersionAndCountsItsBoards()
     {
         Load(EveryType);
         var aquarius = Service<AquariusService>();
@@ -288,7 +288,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job19_UsbBoardsOpenByAddressReportInsertionAndCloseOnKill()
+    public void UsbBoardsOpenByAddressReportInsertionAndCloseOnKill()
     {
         var manager = Load(EveryType);
         var wizards = Service<DarkWizardService>();
@@ -310,7 +310,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job20_SerialDevicesOpenOnTheirPortsAndSpectrumTakesLighting()
+    public void SerialDevicesOpenOnTheirPortsAndSpectrumTakesLighting()
     {
         Load(EveryType);
         var (uart, lamp) = (Service<GenericUartService>().DevCollection![0], Service<VisionLampService>().DevCollection![0]);
@@ -324,7 +324,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job21_TcpDevicesConnectToTheirEndpoints()
+    public void TcpDevicesConnectToTheirEndpoints()
     {
         Load(EveryType);
         var (rigel, leviathan) = (Service<RigelService>().DevCollection![0], Service<LeviathanService>().DevCollection![0]);
@@ -333,7 +333,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job22_ScannerReadsTheCodeShownAndNothingByTheTimeout()
+    public async Task ScannerReadsTheCodeShownAndNothingByTheTimeout()
     {
         Load(EveryType);
         var scanners = Manager.GetFirstAssignableService<IScannerService>()!;
